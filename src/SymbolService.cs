@@ -124,9 +124,7 @@ namespace ZalriTra.KzdLib.Symbol
         {
             using (var emf = new Metafile(path))
             {
-                // The bitmap takes the metafile's own size while drawing is scaled to width by
-                // height, so with 32 by 32 only that corner of a larger bitmap holds the image.
-                var bmp = new Bitmap(emf.Width, emf.Height);
+                var bmp = new Bitmap(width, height);
                 bmp.SetResolution(emf.HorizontalResolution, emf.VerticalResolution);
                 using (var g = Graphics.FromImage(bmp))
                 {

@@ -6,7 +6,7 @@ using Xunit;
 namespace ZalriTra.KzdLib.Symbol.Tests
 {
     /// <summary>
-    /// Jobs 2 and 3: symbols drawn at a size of the caller's through SymbolService.DrawImage.
+    /// Jobs 2 to 4: symbols drawn, or rasterised, at a size of the caller's.
     /// </summary>
     public class DrawingTests
     {
@@ -109,6 +109,22 @@ namespace ZalriTra.KzdLib.Symbol.Tests
             {
                 AssertCenterDrawing(canvas, 40, 30,
                     (x, y) => x < 2 || x >= 38 || y < 2 || y >= 28 || (y == 2 && x % 2 == 0));
+            }
+        }
+
+        [Fact]
+        public void MakeBitmapFromEmfScalesTheWholeMetafileToTheSizeAsked()
+        {
+            // C12 is a 16 px frame: at 32 by 32 all four of its edges are in the bitmap.
+            using (var bitmap = SymbolService.MakeBitmapFromEmf(DataFile("C12.emf"), 32, 32))
+            {
+                Assert.Equal(new Size(32, 32), bitmap.Size);
+                foreach (var (x, y) in new[] { (1, 16), (16, 1), (28, 16), (16, 28) })
+                {
+                    Assert.True(Black == bitmap.GetPixel(x, y).ToArgb(), $"black at ({x}, {y})");
+                }
+
+                Assert.Equal(0, bitmap.GetPixel(16, 16).ToArgb());
             }
         }
 

@@ -54,7 +54,7 @@ namespace ZalriTra.KzdLib.Symbol.Tests
             var leftRight = SymbolService.GetSymbolFiles(SymbolService.LeftRightSymbolPrefix)
                 .Select(f => (f.Index, f.Path));
 
-            Assert.Equal(new[] { (1, "C1.emf"), (2, "C2.emf") }, center);
+            Assert.Equal(new[] { (1, "C1.emf"), (2, "C2.emf"), (12, "C12.emf") }, center);
             Assert.Equal(new[] { (1, Path.Combine(DataFolder, "LR1.emf")) }, leftRight);
         }
 
