@@ -44,7 +44,7 @@ namespace ZalriTra.KzdLib.Example
                 .ToList();
 
             using (var bitmap = new Bitmap(Wide.Width + Small.Width + 3 * Gap,
-                Math.Max(1, symbols.Count) * (Wide.Height + Gap) + Gap))
+                symbols.Count * (Wide.Height + Gap) + Gap))
             using (var g = Graphics.FromImage(bitmap))
             {
                 g.Clear(Color.LightGray);
