@@ -86,16 +86,22 @@ namespace ZalriTra.KzdLib.Symbol
                 // is not shared here.
                 var symbol = CreateSymbol(path);
                 DrawSymbol(g, symbol, 0, 0, width, height);
+                ((IDisposable) symbol).Dispose();
 
+                var hBitmap = bmp.GetHbitmap();
                 source = System.Windows.Interop.Imaging
-                    .CreateBitmapSourceFromHBitmap(bmp.GetHbitmap(), IntPtr.Zero, System.Windows.Int32Rect.Empty,
+                    .CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty,
                         System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(width, height));
+                DeleteObject(hBitmap);
                 // Add rather than an indexer: a second render of the same key would throw, which
                 // the lookup above prevents.
                 dict.Add(Tuple.Create(path, width, height), source);
                 return source;
             }
         }
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        static extern bool DeleteObject(IntPtr hObject);
 
         public static void DrawImage(Graphics g, string path, int x, int y, int width, int height)
         {
