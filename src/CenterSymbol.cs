@@ -97,7 +97,7 @@ namespace ZalriTra.KzdLib.Symbol
         /// <summary>
         /// 中心シンボルを描画する
         /// </summary>
-        public void Draw(System.Drawing.Graphics g, int dx, int dy, int dw, int dh)
+        public void Draw(Graphics g, int dx, int dy, int dw, int dh)
         {
             // An image with no black pixel gives -1 and 0 here, so Width is 1, not 0; only an
             // exactly empty span stops drawing.

@@ -7,6 +7,6 @@ namespace ZalriTra.KzdLib.Symbol
         /// <summary>
         /// Draws the symbol to fill the given pixel rectangle on g.
         /// </summary>
-        void Draw(System.Drawing.Graphics g, int x, int y, int width, int height);
+        void Draw(Graphics g, int x, int y, int width, int height);
     }
 }

@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Media.Imaging;
 using Microsoft.Win32;
-using Rectangle = System.Drawing.Rectangle;
 
 namespace ZalriTra.KzdLib.Symbol
 {
@@ -72,7 +71,7 @@ namespace ZalriTra.KzdLib.Symbol
             return @"C:\Program Files (x86)\ZalriTra\kouteizu\symbol";
         }
 
-        public static System.Windows.Media.Imaging.BitmapSource ToBitmapSource(string path, int width, int height)
+        public static BitmapSource ToBitmapSource(string path, int width, int height)
         {
             if (dict.TryGetValue(Tuple.Create(path, width, height), out var source))
             {
@@ -91,7 +90,7 @@ namespace ZalriTra.KzdLib.Symbol
                 var hBitmap = bmp.GetHbitmap();
                 source = System.Windows.Interop.Imaging
                     .CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty,
-                        System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(width, height));
+                        BitmapSizeOptions.FromWidthAndHeight(width, height));
                 DeleteObject(hBitmap);
                 // Add rather than an indexer: a second render of the same key would throw, which
                 // the lookup above prevents.
