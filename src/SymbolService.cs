@@ -19,7 +19,7 @@ namespace ZalriTra.KzdLib.Symbol
         /// Rendered images keyed by path, width and height, so each distinct size of a symbol is
         /// rendered once.
         /// </summary>
-        static readonly Dictionary<Tuple<string, int, int>, BitmapSource> dict = new Dictionary<Tuple<string, int, int>, BitmapSource>();
+        static readonly Dictionary<Tuple<string, int, int>, BitmapSource> bitmapSourceDict = new Dictionary<Tuple<string, int, int>, BitmapSource>();
 
         /// <summary>
         /// Symbols keyed by path only; they resize at draw time, so one instance serves every size.
@@ -73,7 +73,7 @@ namespace ZalriTra.KzdLib.Symbol
 
         public static BitmapSource ToBitmapSource(string path, int width, int height)
         {
-            if (dict.TryGetValue(Tuple.Create(path, width, height), out var source))
+            if (bitmapSourceDict.TryGetValue(Tuple.Create(path, width, height), out var source))
             {
                 return source;
             }
@@ -94,7 +94,7 @@ namespace ZalriTra.KzdLib.Symbol
                 DeleteObject(hBitmap);
                 // Add rather than an indexer: a second render of the same key would throw, which
                 // the lookup above prevents.
-                dict.Add(Tuple.Create(path, width, height), source);
+                bitmapSourceDict.Add(Tuple.Create(path, width, height), source);
                 return source;
             }
         }
